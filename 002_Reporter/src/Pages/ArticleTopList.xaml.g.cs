@@ -1,0 +1,33 @@
+namespace Reporter.Pages {
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+    
+    
+    [Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class ArticleTopList : global::Xamarin.Forms.ContentPage {
+        
+        private Reporter.ViewModels.ArticleTopListViewModel Vm => App.Locator.ArticleTopListViewModel;
+        
+        public ArticleTopList(KpiType? kpiType) {
+            InitializeComponent();
+            Vm.CurrentKpi = kpiType.GetValueOrDefault();
+            Vm.ConnectivityBanner = TheConnectivityBar;
+            BindingContext = Vm;
+            FillTopList();
+        }
+        
+        private void Article_OnItemTapped(object sender, ItemTappedEventArgs e) {
+            var article = (Reporter.ViewModels.ArticleTopListViewModel.KpiToplist)e.Item;
+            Vm.ArticleClicked(article.Id);
+        }
+        
+        private void FillTopList() {
+            Vm.FetchData(false);
+        }
+        
+        protected override void OnAppearing() {
+            base.OnAppearing();
+            App.ActiveAppPage = Reporter.Infrastructure.Enums.AppPages.ArticleTopList;
+        }
+    }
+}
