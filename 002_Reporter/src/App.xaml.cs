@@ -3,9 +3,9 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using Evvovel.Reporter.Core.Authentication;
-using Evvovel.Reporter.Core.Models.Api;
-using Evvovel.Reporter.Core.Services;
+using Engage.Reporter.Core.Authentication;
+using Engage.Reporter.Core.Models.Api;
+using Engage.Reporter.Core.Services;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using Reporter.Infrastructure.Enums;
@@ -43,7 +43,7 @@ namespace Reporter
 
         private static IAnalyticsService _analytics;
         public static IAnalyticsService Analytics =>
-            _analytics ?? (_analytics = SimpleIoc.Default.GetService<IAnalyticsService>());
+            _analytics ?? (_analytics = SimpleIoc.Default.GetInstance<IAnalyticsService>());
 
         public App()
         {
@@ -156,7 +156,7 @@ namespace Reporter
                 navigationService.Configure(AppPages.About, typeof(About));
                 navigationService.Configure(AppPages.StartDetail, typeof(StartDetail));
                 navigationService.Configure(AppPages.ArticleTopList, typeof(ArticleTopList));
-                navigationService.Configure(AppPages.Article, typeof(Article));
+                navigationService.Configure(AppPages.Article, typeof(Pages.Article));
 
                 SimpleIoc.Default.Register<INavigationService>(() => navigationService);
             }

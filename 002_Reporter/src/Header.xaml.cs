@@ -43,7 +43,7 @@ namespace Reporter
             // Needs a signed-in user that is a ReporterUser, or the cast throws. For example,
             // "Ann" and "Lee" give "Ann Lee".
             Username = ((ReporterUser)SettingsService.CurrentUser).FirstName + " " + ((ReporterUser)SettingsService.CurrentUser).LastName;
-            GravatarSource = GravatarService.GetGravatarImageSource(((ReporterUser)SettingsService.CurrentUser).Email);
+            GravatarSource = GravatarService.GetGravatarImageSource(((ReporterUser)SettingsService.CurrentUser).Email, 96);
 
             // Binding to itself is posted to the main thread, so it takes effect after the
             // constructor returns and after values set in markup; the bindings then read the

@@ -62,13 +62,16 @@ namespace Engage.Reporter.Core.Services
         {
             var isProd = "Prod" == "Prod";
             var envDir = isProd ? "Prod" : "Demo";
+            // The API bases may be pointed elsewhere (e.g. a local stand-in server) by environment variables.
+            var authBase = Environment.GetEnvironmentVariable("ENGAGE_AUTH_API_BASE") ?? "https://engage-auth-api.example";
+            var apiBase = Environment.GetEnvironmentVariable("ENGAGE_API_BASE") ?? "https://engage-api.example";
             Preferences.Set(SettingsConfigKeys.EngageEventUrl, "https://engage-events.example/api/v1/events");
-            Preferences.Set(SettingsConfigKeys.AuthBaseUrl, $"https://engage-auth-api.example/Reporter/{envDir}/Login");
+            Preferences.Set(SettingsConfigKeys.AuthBaseUrl, $"{authBase}/Reporter/{envDir}/Login");
             Preferences.Set(SettingsConfigKeys.AuthApiKey, "YOUR_API_KEY");
             // The non-production backend path uses "Dev", while the auth URLs use "Demo".
-            Preferences.Set(SettingsConfigKeys.BackendBaseUrl, $"https://engage-api.example/Reporter/{(isProd ? "Prod" : "Dev")}");
-            Preferences.Set(SettingsConfigKeys.CognitoBaseUrl, $"https://engage-auth-api.example/Reporter/{envDir}/Cognito");
-            Preferences.Set(SettingsConfigKeys.StartupBaseUrl, $"https://engage-auth-api.example/Reporter/{envDir}/Startup");
+            Preferences.Set(SettingsConfigKeys.BackendBaseUrl, $"{apiBase}/Reporter/{(isProd ? "Prod" : "Dev")}");
+            Preferences.Set(SettingsConfigKeys.CognitoBaseUrl, $"{authBase}/Reporter/{envDir}/Cognito");
+            Preferences.Set(SettingsConfigKeys.StartupBaseUrl, $"{authBase}/Reporter/{envDir}/Startup");
             Preferences.Set(SettingsConfigKeys.DocumentationUrl, "https://docs.example/engage/reporter/");
             Preferences.Set(SettingsConfigKeys.TermsUrl, "https://docs.example/engage/reporter/terms/");
             Preferences.Set(SettingsConfigKeys.SupportUrl, "https://docs.example/engage/reporter/support/");

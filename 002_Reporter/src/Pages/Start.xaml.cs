@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GalaSoft.MvvmLight.Ioc;
 using Reporter.Infrastructure.Services;
-using Reporter.Infrastructure.Config;
 using Reporter.Infrastructure.Enums;
 using Engage.Reporter.Core.Authentication;
 using Engage.Reporter.Core.Models;
@@ -72,7 +71,7 @@ namespace Reporter.Pages
 
         private void UpdatePushSettings(string playerId, string pushToken)
         {
-            var settings = SimpleIoc.Default.GetService<ISettingsService>();
+            var settings = SimpleIoc.Default.GetInstance<ISettingsService>();
 
             var user = settings.CurrentUser;
             var pushIsEnabled = settings.PushEnabled;

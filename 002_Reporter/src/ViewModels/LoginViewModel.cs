@@ -11,7 +11,6 @@ using Engage.Core.Authentication;
 using Engage.Reporter.Core.Authentication;
 using Engage.Reporter.Core.Models;
 using Engage.Reporter.Core.Services;
-using Engage.Reporter.Core.Services.Api;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.AppCenter.Crashes;
 using Reporter.Infrastructure.Enums;

@@ -10,7 +10,6 @@ using Engage.Reporter.Core.Authentication;
 using Engage.Reporter.Core.Models;
 using Engage.Reporter.Core.Models.Api;
 using Engage.Reporter.Core.Services;
-using Engage.Reporter.Core.Services.Api;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.AppCenter.Crashes;
 using Reporter.Infrastructure.Services;

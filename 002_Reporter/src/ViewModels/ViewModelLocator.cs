@@ -9,7 +9,7 @@ namespace Reporter.ViewModels
     {
       // Sets SimpleIoc as the global locator before the first registration, so the getters below
       // can resolve through ServiceLocator.
-      ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+      ServiceLocator.SetLocatorProvider(() => new SimpleIocServiceLocator());
       RegisterViewModels(true);
     }
 

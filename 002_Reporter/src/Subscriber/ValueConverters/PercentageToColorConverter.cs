@@ -61,7 +61,7 @@ namespace Subscriber.ValueConverters
             }
 
             var colors = Colors;
-            if (ScaleType == KpiScaleType.ZeroToHundred)
+            if (ScaleType == KpiScaleType.PercentageZeroToHundred)
             {
                 colors = ColorsZeroToHundred;
             }

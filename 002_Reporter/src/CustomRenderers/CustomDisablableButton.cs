@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Reporter.CustomRenderers
+{
+    /// <summary>
+    /// Shared half of the button whose platform renderer styles its disabled state.
+    /// </summary>
+    public class CustomDisablableButton : Button
+    {
+    }
+}

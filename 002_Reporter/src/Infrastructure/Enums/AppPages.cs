@@ -1,0 +1,16 @@
+namespace Reporter.Infrastructure.Enums
+{
+    public enum AppPages
+    {
+        App,
+        LoginPage,
+        UserPreferences,
+        InAppBrowser,
+        Start,
+        About,
+        StartDetail,
+        ArticleTopList,
+        Article,
+        NoAppPage
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Engage.Reporter.Core.Services;
+using LazyCache;
+using Xunit;
+
+namespace EngageReporter.Tests.Core
+{
+    public class CacheServiceTests
+    {
+        private readonly CacheService _cacheService;
+
+        public CacheServiceTests()
+        {
+            Environment.SetEnvironmentVariable("ENGAGE_PREFERENCES_FILE", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".json"));
+            // Demo organisations never reach the API service.
+            _cacheService = new CacheService(null, new UserService(new SettingsService()), new CachingService());
+        }
+
+        [Theory]
+        [InlineData("daily", 0, 24)]
+        [InlineData("yesterday", -1, 24)]
+        [InlineData("weekly", -1, 7)]
+        public async Task DemoViewIsDatedFromToday(string viewType, int viewDay, int periodCount)
+        {
+            var view = await _cacheService.GetAuthorViewAsync("demo-swedish", "demo-swedish", viewType);
+
+            // The daily average divides by the hour, so in the first hour of the day there is none.
+            if (viewType == "daily" && DateTime.Now.Hour == 0)
+            {
+                Assert.Null(view);
+                return;
+            }
+            Assert.Equal(viewType, view.Type);
+            Assert.Equal(DateTime.Today.AddDays(viewDay), view.ViewDate.Date);
+            Assert.Equal(periodCount, view.Engagement.Periods.Count);
+            Assert.True(view.Purchases > 0 && view.PageViewsLoggedIn > view.ReadsLoggedIn && view.TotalTimeSpent > 0);
+        }
+
+        [Fact]
+        public async Task DailyPeriodsAreTodaysHours()
+        {
+            var view = await _cacheService.GetAuthorViewAsync("demo-english", "demo-english", "daily");
+            if (DateTime.Now.Hour == 0)
+            {
+                return;
+            }
+
+            Assert.All(view.Engagement.Periods, p => Assert.Equal(DateTime.Today, p.Period.Date));
+            Assert.Equal(Enumerable.Range(0, 24), view.Engagement.Periods.Select(p => p.Period.Hour));
+        }
+
+        [Fact]
+        public async Task WeeklyPeriodsAreTheSevenDaysEndingYesterday()
+        {
+            var view = await _cacheService.GetAuthorViewAsync("demo-finnish", "demo-finnish", "weekly");
+
+            var yesterday = DateTime.Today.AddDays(-1);
+            Assert.Equal(Enumerable.Range(0, 7).Select(d => yesterday.AddDays(d - 6)), view.Engagement.Periods.Select(p => p.Period.Date));
+            Assert.Equal(yesterday.AddDays(-6), view.StartDate.Date);
+            Assert.Equal(yesterday, view.EndDate.Date);
+        }
+
+        [Fact]
+        public async Task TopListPeriodsAreTodayAndTheLastSevenDays()
+        {
+            var topList = await _cacheService.GetArticleTopListAsync("demo-english", "demo-english");
+
+            Assert.NotEmpty(topList.Yesterday);
+            Assert.All(topList.Today, a =>
+            {
+                Assert.Equal(24, a.Kpis.Engagement.Periods.Count);
+                Assert.All(a.Kpis.Engagement.Periods, p => Assert.Equal(DateTime.Today, p.Period.Date));
+                Assert.True(a.Kpis.Reads < a.Kpis.Views);
+            });
+            var lastWeek = Enumerable.Range(0, 7).Select(d => DateTime.Today.AddDays(d - 7)).ToList();
+            Assert.All(topList.LastSevenDays, a => Assert.Equal(lastWeek, a.Kpis.Engagement.Periods.Select(p => p.Period.Date)));
+            // Each KPI ranks the articles differently, so every top list differs.
+            var rankings = new Func<Engage.Reporter.Core.Models.Api.ArticleKpis, double>[] { k => k.Purchases, k => k.Views, k => k.UserViews, k => k.Reads / k.Views, k => k.TimeSpent, k => k.Interactions, k => k.Engagement.Current }
+                .Select(kpi => string.Join(",", topList.Today.OrderByDescending(a => kpi(a.Kpis)).Select(a => a.Id)));
+            Assert.Equal(7, rankings.Distinct().Count());
+        }
+    }
+}
