@@ -33,7 +33,6 @@ namespace Rg.Plugins.Popup.Services
             {
                 page.Parent = Application.Current;
             }
-            page.SendAppearing();
             return Task.CompletedTask;
         }
     }
