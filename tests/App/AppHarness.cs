@@ -81,6 +81,7 @@ namespace EngageReporter.Tests.App
         public virtual void Dispose()
         {
             Console.SetOut(_console);
+            Environment.SetEnvironmentVariable("ENGAGE_NETWORK_ACCESS", null);
             File.Delete(Preferences);
         }
     }
