@@ -124,6 +124,21 @@ namespace EngageReporter.Tests.App
             Assert.True(ConsoleScreen.PumpUntil(() => api.GetPushSettings(user.Organisation.Id, user.Email, user.PushPlayerId).Result == null, TimeSpan.FromSeconds(10)));
         }
 
+        [Fact]
+        public void OnlineSignInAfterDemoLogoutShowsServerFigures()
+        {
+            SignInDemo();
+            Tap("\\uE98F");
+            Tap("Row: Logout");
+            Tap("Yes");
+
+            Type("E-mail", Anna);
+            Tap("Continue");
+            Type("Password", "engage123");
+
+            Assert.Contains("Label: 64", Tap("\"OK\""));
+        }
+
         public override void Dispose()
         {
             base.Dispose();

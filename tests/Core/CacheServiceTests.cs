@@ -27,12 +27,6 @@ namespace EngageReporter.Tests.Core
         {
             var view = await _cacheService.GetAuthorViewAsync("demo-swedish", "demo-swedish", viewType);
 
-            // The daily average divides by the hour, so in the first hour of the day there is none.
-            if (viewType == "daily" && DateTime.Now.Hour == 0)
-            {
-                Assert.Null(view);
-                return;
-            }
             Assert.Equal(viewType, view.Type);
             Assert.Equal(DateTime.Today.AddDays(viewDay), view.ViewDate.Date);
             Assert.Equal(periodCount, view.Engagement.Periods.Count);
@@ -43,13 +37,11 @@ namespace EngageReporter.Tests.Core
         public async Task DailyPeriodsAreTodaysHours()
         {
             var view = await _cacheService.GetAuthorViewAsync("demo-english", "demo-english", "daily");
-            if (DateTime.Now.Hour == 0)
-            {
-                return;
-            }
+            var hour = DateTime.Now.Hour;
 
             Assert.All(view.Engagement.Periods, p => Assert.Equal(DateTime.Today, p.Period.Date));
             Assert.Equal(Enumerable.Range(0, 24), view.Engagement.Periods.Select(p => p.Period.Hour));
+            Assert.Equal(view.Engagement.Periods.Where(p => p.Period.Hour <= hour).Sum(p => p.Score) / (hour + 1), view.Engagement.Current);
         }
 
         [Fact]

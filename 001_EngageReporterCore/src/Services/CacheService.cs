@@ -90,9 +90,8 @@ namespace Engage.Reporter.Core.Services
             authorView.ViewDate = currentDate;
             if (authorView.Type == "daily")
             {
-                // Averages the scores of hours up to now; between midnight and 01:00 Hour is 0,
-                // which throws for integer scores or gives infinity or NaN for floating ones.
-                authorView.Engagement.Current = authorView.Engagement.Periods.Where( x => x.Period.Hour <= DateTime.Now.Hour).Sum(x => x.Score)/DateTime.Now.Hour;
+                // Averages the scores of the hours up to now, the current hour included.
+                authorView.Engagement.Current = authorView.Engagement.Periods.Where( x => x.Period.Hour <= DateTime.Now.Hour).Sum(x => x.Score)/(DateTime.Now.Hour + 1);
                 foreach (EngagementPeriod period in authorView.Engagement.Periods)
                 {
                     var hour = period.Period.Hour;

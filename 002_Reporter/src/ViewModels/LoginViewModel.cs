@@ -251,6 +251,9 @@ namespace Reporter.ViewModels
       }
 
       _loginService.Logout();
+      // The API and cache services hold this user's credentials, so the next user gets new ones.
+      SimpleIoc.Default.Unregister<IApiService>();
+      SimpleIoc.Default.Unregister<ICacheService>();
       // Resets the per-user view models so that no state from this user carries over to the next
       // login.
       App.Locator.Clean();
