@@ -34,6 +34,7 @@ namespace EngageReporter.Tests.App
         protected string Start()
         {
             ConsoleScreen.Init();
+            ConsoleScreen.Quiet = TimeSpan.FromSeconds(2);
             var popups = typeof(PopupNavigation).GetField("_stack", BindingFlags.NonPublic | BindingFlags.Instance);
             ((System.Collections.IList)popups.GetValue(PopupNavigation.Instance)).Clear();
             SimpleIoc.Default.Reset();
