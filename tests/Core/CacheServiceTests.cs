@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Engage.Reporter.Core.Models;
+using Engage.Reporter.Core.Models.Api;
 using Engage.Reporter.Core.Services;
 using LazyCache;
 using Xunit;
@@ -73,6 +75,33 @@ namespace EngageReporter.Tests.Core
             var rankings = new Func<Engage.Reporter.Core.Models.Api.ArticleKpis, double>[] { k => k.Purchases, k => k.Views, k => k.UserViews, k => k.Reads / k.Views, k => k.TimeSpent, k => k.Interactions, k => k.Engagement.Current }
                 .Select(kpi => string.Join(",", topList.Today.OrderByDescending(a => kpi(a.Kpis)).Select(a => a.Id)));
             Assert.Equal(7, rankings.Distinct().Count());
+        }
+
+        [Fact]
+        public async Task FailedFetchIsNotCached()
+        {
+            var cacheService = new CacheService(new FirstAnswerNullApi(), new UserService(new SettingsService()), new CachingService());
+
+            Assert.Null(await cacheService.GetAuthorViewAsync("engage-news", "1001"));
+            Assert.NotNull(await cacheService.GetAuthorViewAsync("engage-news", "1001"));
+            Assert.Null(await cacheService.GetArticleTopListAsync("engage-news", "1001"));
+            Assert.NotNull(await cacheService.GetArticleTopListAsync("engage-news", "1001"));
+        }
+
+        /// <summary>Answers null the first time, as the API service does for a failed request.</summary>
+        private class FirstAnswerNullApi : IApiService
+        {
+            private int _viewCalls, _topListCalls;
+
+            public Task<AuthorViewResponse> GetAuthorViewAsync(string organisationId, string reporterId, string viewType = "daily") =>
+                Task.FromResult(_viewCalls++ == 0 ? null : new AuthorViewResponse());
+
+            public Task<ArticleTopListResponse> GetArticleTopListAsync(string organisationId, string reporterId) =>
+                Task.FromResult(_topListCalls++ == 0 ? null : new ArticleTopListResponse());
+
+            public Task<PushSettingsResponse> GetPushSettings(string organisationId, string reporterId, string playerId) => throw new NotSupportedException();
+
+            public Task<PushSettingsResponse> UpdatePushSettings(PushSettings pushSettings) => throw new NotSupportedException();
         }
     }
 }

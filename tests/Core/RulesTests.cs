@@ -19,12 +19,12 @@ namespace EngageReporter.Tests.Core
             Assert.Equal(dayMonth, organisation.DayMonthDateFormat);
         }
 
-        // Exactly one day still prints as hours, which wrap to 00:00:00; past a day the days show.
+        // Below one day the hours show; from exactly one day on the days show.
         [Theory]
         [InlineData(3661, "01:01:01")]
-        [InlineData(86400, "00:00:00")]
+        [InlineData(86400, "1d00:00")]
         [InlineData(90000, "1d01:00")]
-        public void FormatTimeSpanSwitchesToDaysPastOneDay(double seconds, string expected)
+        public void FormatTimeSpanSwitchesToDaysFromOneDay(double seconds, string expected)
         {
             Assert.Equal(expected, Helpers.FormatTimeSpan(seconds, "d"));
         }

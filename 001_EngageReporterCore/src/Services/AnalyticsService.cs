@@ -47,11 +47,11 @@ namespace Engage.Reporter.Core.Services
                 $"app:reporter:{CurrentOrganisation}",
                 _settingsService.EngageEventUrl);
 
-            // LoggedIn is sent as true even for the anonymous placeholder user.
+            // LoggedIn is false for the anonymous placeholder user.
             _tracker.SaveUser(new EngageUser
             {
                 UserId = CurrentUser,
-                LoggedIn = true
+                LoggedIn = _settingsService.CurrentUser != null
             });
         }
 

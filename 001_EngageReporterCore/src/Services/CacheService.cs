@@ -156,9 +156,13 @@ namespace Engage.Reporter.Core.Services
             var key = organisationId + "_" + reporterId + "_" + viewType;
             if (!bypassCache)
             {
-                // The cache may store a null result from the API and keep returning it until the
-                // entry expires.
-                return await _cache.GetOrAddAsync(key, () => _apiService.GetAuthorViewAsync(organisationId, reporterId, viewType));
+                // A null result from the API is not kept, so the next call asks the API again.
+                var cachedView = await _cache.GetOrAddAsync(key, () => _apiService.GetAuthorViewAsync(organisationId, reporterId, viewType));
+                if (cachedView == null)
+                {
+                    _cache.Remove(key);
+                }
+                return cachedView;
             }
             var authorView = await _apiService.GetAuthorViewAsync(organisationId, reporterId, viewType);
             // A refresh that fails keeps the previous cached value instead of replacing it with
@@ -188,7 +192,12 @@ namespace Engage.Reporter.Core.Services
                 }
                 return topList;
             }
-            return await _cache.GetOrAddAsync(key, () => _apiService.GetArticleTopListAsync(organisationId, reporterId));
+            var cachedTopList = await _cache.GetOrAddAsync(key, () => _apiService.GetArticleTopListAsync(organisationId, reporterId));
+            if (cachedTopList == null)
+            {
+                _cache.Remove(key);
+            }
+            return cachedTopList;
         }
     }
 }

@@ -32,8 +32,8 @@ namespace Engage.Reporter.Core.Services
             using (var md5 = MD5.Create())
             {
                 // ASCII turns non-ASCII characters into '?', so such addresses hash differently;
-                // the email is not trimmed or lowercased here.
-                byte[] inputBytes = Encoding.ASCII.GetBytes(input);
+                // the email is trimmed and lowercased as the avatar service expects.
+                byte[] inputBytes = Encoding.ASCII.GetBytes(input.Trim().ToLowerInvariant());
                 byte[] hash = md5.ComputeHash(inputBytes);
 
                 var sb = new StringBuilder();

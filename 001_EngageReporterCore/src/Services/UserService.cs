@@ -106,8 +106,8 @@ namespace Engage.Reporter.Core.Services
 
             NetworkAccessRequired();
 
-            // The email is appended to the path without URL encoding.
-            var requestUrl = _settingsService.AuthBaseUrl + "/Lookup/" + email;
+            // The email is URL encoded as one path segment.
+            var requestUrl = _settingsService.AuthBaseUrl + "/Lookup/" + Uri.EscapeDataString(email);
 
             try
             {
