@@ -21,7 +21,16 @@ namespace Reporter
             InitializeComponent();
             Check_Connectivity();
 
-            Connectivity.ConnectivityChanged += Current_ConnectivityChanged;
+            // The event is static, so it holds this banner only weakly: a closed page's banner is
+            // collected and its handler removed.
+            var banner = new WeakReference<ConnectivityBanner>(this);
+            EventHandler<ConnectivityChangedEventArgs> handler = null;
+            handler = (sender, e) =>
+            {
+                if (banner.TryGetTarget(out var target)) target.Current_ConnectivityChanged(sender, e);
+                else Connectivity.ConnectivityChanged -= handler;
+            };
+            Connectivity.ConnectivityChanged += handler;
         }
 
         private bool _autoDisappear;

@@ -74,9 +74,12 @@ namespace Reporter
         public KpiItem()
         {
             InitializeComponent();
-            // The labels in the XAML bind to this tile's own properties, so assigning another
-            // BindingContext would break their bindings.
-            BindingContext = this;
+            // The labels in the XAML bind to this tile's own properties; the tile itself keeps
+            // its parent's BindingContext, so ItemValue can be bound from outside.
+            foreach (var label in Children)
+            {
+                label.BindingContext = this;
+            }
         }
         #endregion
     }

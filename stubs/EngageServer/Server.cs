@@ -191,7 +191,8 @@ namespace EngageServer
         private static JsonObject TopList(JsonNode figures)
         {
             var list = new JsonObject();
-            foreach (var (name, view) in new[] { ("today", "daily"), ("yesterday", "yesterday"), ("lastSevenDays", "weekly") })
+            // A period left out of the file is left out of the reply.
+            foreach (var (name, view) in new[] { ("today", "daily"), ("yesterday", "yesterday"), ("lastSevenDays", "weekly") }.Where(p => figures[p.Item1] != null))
             {
                 list[name] = new JsonArray(figures[name].AsArray().Select(a =>
                 {

@@ -87,6 +87,9 @@ namespace EngageReporter.Tests.App
             SignIn("mikko.virtanen@uutiset.example", "engage456");
 
             Assert.Contains("No data available right now. Pull to refresh.", Tap("Tap: Yesterday"));
+            var topList = Tap("| VIEWS |");
+            Assert.Contains("No articles found for this period.", topList);
+            Assert.DoesNotContain("error:", topList);
         }
 
         [Fact]
@@ -105,6 +108,20 @@ namespace EngageReporter.Tests.App
             Assert.Contains("Switch: off", preferences);
             Assert.Contains(": Evening (18:00)", preferences);
             Assert.Contains("tracker: PushSettings.Disabled", Output.ToString());
+        }
+
+        [Fact]
+        public void PreferencesOpenedWithoutNetworkAreNotLeftBusy()
+        {
+            SignIn(Anna, "engage123");
+            Environment.SetEnvironmentVariable("ENGAGE_NETWORK_ACCESS", "None");
+
+            Assert.DoesNotContain("Busy", Tap("(CircleImage)"));
+            Environment.SetEnvironmentVariable("ENGAGE_NETWORK_ACCESS", null);
+            var overview = Tap("\\uE960");
+
+            Assert.Contains("Page: StartDetail", overview);
+            Assert.DoesNotContain("error:", overview);
         }
 
         [Fact]

@@ -7,10 +7,12 @@ namespace Reporter.Extensions
     {
         public static async Task FadeOut(this VisualElement element, uint duration = 400, Easing easing = null)
         {
-            await element.FadeTo(0, duration, easing);
             // Hiding only after the fade completes lets the animation play out; a hidden element
-            // would skip it visually.
-            element.IsVisible = false;
+            // would skip it visually. A fade cut short by a fade-in leaves the element visible.
+            if (!await element.FadeTo(0, duration, easing))
+            {
+                element.IsVisible = false;
+            }
         }
 
         public static async Task FadeIn(this VisualElement element, uint duration = 400, Easing easing = null)

@@ -246,9 +246,8 @@ namespace Reporter.ViewModels
             {
                 case KpiScaleType.PercentageZeroToHundred: return kpiValue;
                 case KpiScaleType.PercentageOfTotal:
-                // Share of the total, e.g. 30 views out of 120 -> 0.25. A zero total gives NaN or
-                // infinity.
-                default: return kpiValue / totalKpiValue;
+                // Share of the total, e.g. 30 views out of 120 -> 0.25. A zero total gives 0.
+                default: return totalKpiValue == 0 ? 0 : kpiValue / totalKpiValue;
             }
         }
 
@@ -270,10 +269,10 @@ namespace Reporter.ViewModels
             {
                 await ConnectivityBanner.Hide(false);
 
-                var activePeriodList = ActivePeriodTopList(apiResponse);
+                // A period missing from the response counts as an empty list, which still
+                // continues and produces an empty top list.
+                var activePeriodList = ActivePeriodTopList(apiResponse) ?? new List<Article>();
 
-                // activePeriodList is assumed non-null here; an empty list still continues and
-                // produces an empty top list.
                 if (!activePeriodList.Any())
                 {
                     await ConnectivityBanner.UpdateText(_.GetString("ErrorNoDataFound"));

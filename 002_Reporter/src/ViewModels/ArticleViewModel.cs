@@ -74,12 +74,20 @@ namespace Reporter.ViewModels
                  await Task.Delay(_firstBackendFetch ? 1000 : 500);
                  _firstBackendFetch = false;
 
-                 // A null result leaves the previous figures in place and tracks no page view.
-                 if (task.Result != null)
+                 // The model is updated on the main thread. A failed fetch or a null result shows
+                 // the zeroed model, which also hides the chart's loader, and tracks no page view.
+                 Device.BeginInvokeOnMainThread(() =>
                  {
-                     UpdateModel(task.Result);
-                     App.Analytics.TrackEvent("PageView.Article", App.ActivePeriodSelection);
-                 }
+                     if (task.IsCompletedSuccessfully && task.Result != null)
+                     {
+                         UpdateModel(task.Result);
+                         App.Analytics.TrackEvent("PageView.Article", App.ActivePeriodSelection);
+                     }
+                     else
+                     {
+                         NoDataForArticleModel();
+                     }
+                 });
              });
         }
 

@@ -147,8 +147,11 @@ namespace Reporter.ViewModels
 
     private void ErrorLoginFailedStatus()
     {
-      LoginStatus = _.GetString("ErrorLoginFailed");
-      IsBusy = false;
+      Device.BeginInvokeOnMainThread(() =>
+      {
+        LoginStatus = _.GetString("ErrorLoginFailed");
+        IsBusy = false;
+      });
     }
 
     private void LoginExecute()
@@ -166,8 +169,8 @@ namespace Reporter.ViewModels
           DeviceId = _settingsService.UserAgent
         }).ContinueWith(async task =>
         {
-          // This continuation runs off the UI thread. The error helper sets bindable properties
-          // from here without marshalling.
+          // This continuation runs off the UI thread. The error helper marshals its property
+          // changes to the UI thread.
           if (task.IsFaulted)
           {
             ErrorLoginFailedStatus();
@@ -225,6 +228,7 @@ namespace Reporter.ViewModels
         else
         {
           Crashes.TrackError(exc, new System.Collections.Generic.Dictionary<string, string> { { "Page", "Login" } });
+          ErrorLoginFailedStatus();
         }
       }
     }

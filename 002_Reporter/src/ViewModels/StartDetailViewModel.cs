@@ -345,14 +345,12 @@ namespace Reporter.ViewModels
 
         public void PopulateChart(bool resetChart = false)
         {
-            // A reset skips these checks so the chart is cleared even with no periods, but it
-            // still calls ChartWebView.Eval below, which needs a chart reference.
+            // No chart yet (e.g. could be initial page creation from another VM)
+            if (ChartWebView == null) return;
+
+            // A reset skips this check so the chart is cleared even with no periods.
             if (resetChart == false)
             {
-
-                // No chart yet (e.g. could be initial page creation from another VM)
-                if (ChartWebView == null) return;
-
                 // Data not ready yet...
                 if (CurrentEngagementPeriods == null || CurrentEngagementPeriods.Any() == false) return;
             }

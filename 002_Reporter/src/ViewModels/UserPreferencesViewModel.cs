@@ -95,7 +95,7 @@ namespace Reporter.ViewModels
 
     /// <summary>
     /// Demo users get local settings with Noon as the default time. Everyone else loads their
-    /// settings from the server. IsBusy stays true if the call fails with a missing-network error.
+    /// settings from the server. A failed call clears IsBusy and leaves PushSettings unset.
     /// </summary>
     internal void FetchPushSettings()
     {
@@ -149,6 +149,7 @@ namespace Reporter.ViewModels
           }
           catch (Exception exc)
           {
+            IsBusy = false;
             if (exc.InnerException != null && exc.InnerException.GetType() == typeof(MissingNetworkException))
             {
               return;
@@ -167,9 +168,9 @@ namespace Reporter.ViewModels
     {
       CurrentReporterUser currentUser = _settingsService.CurrentUser;
 
-      // Saving is silently skipped without a user or without an internet connection, so local and
-      // server state stay unchanged.
-      if (currentUser == null || Connectivity.NetworkAccess != NetworkAccess.Internet)
+      // Saving is silently skipped without a user, without loaded settings or without an internet
+      // connection, so local and server state stay unchanged.
+      if (currentUser == null || PushSettings == null || Connectivity.NetworkAccess != NetworkAccess.Internet)
       {
         return;
       }
@@ -191,8 +192,8 @@ namespace Reporter.ViewModels
       }).ContinueWith(task =>
       {
         // The local OneSignal subscription and the stored flag are changed only after the server
-        // accepted the update. This keeps them from drifting apart.
-        if (task.IsCompletedSuccessfully)
+        // accepted the update. This keeps them from drifting apart. A failure is reported.
+        if (task.IsCompletedSuccessfully && task.Result != null)
         {
           Com.OneSignal.OneSignal.Current.SetSubscription(PushSettings.Enabled);
           Device.BeginInvokeOnMainThread(() =>
@@ -207,6 +208,10 @@ namespace Reporter.ViewModels
               {
                 App.Analytics.TrackEvent("PushSettings.Disabled");
               }            });
+        }
+        else if (task.IsFaulted)
+        {
+          Crashes.TrackError(task.Exception.InnerException, new System.Collections.Generic.Dictionary<string, string> { { "Page", "UserPreferences" } });
         }
       });
     }
