@@ -1,20 +1,13 @@
 using System;
-using
-System.Collections.Generic;
-using
-System.ComponentModel
-;
-using
-Xamarin.Forms
-;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace
-Reporter.Pages
+namespace Reporter.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public
-partial class StartDetail : ContentPage
+    public partial class StartDetail : ContentPage
     {
         ViewModels.StartDetailViewModel VM => App.Locator.StartDetailViewModel;
         public StartDetail()
