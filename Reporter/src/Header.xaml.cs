@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Engage.Reporter.Core.Services;
 using GalaSoft.MvvmLight.Command;
-using Engage.Reporter.Core.Authentication;
 
 namespace Reporter
 {
@@ -40,10 +39,9 @@ namespace Reporter
             ToggleMenuCommand = new Command(NavigationService.ToggleMenu);
             AvatarClickedCommand = new Command(AvatarClicked);
 
-            // Needs a signed-in user that is a ReporterUser, or the cast throws. For example,
-            // "Ann" and "Lee" give "Ann Lee".
-            Username = ((ReporterUser)SettingsService.CurrentUser).FirstName + " " + ((ReporterUser)SettingsService.CurrentUser).LastName;
-            GravatarSource = GravatarService.GetGravatarImageSource(((ReporterUser)SettingsService.CurrentUser).Email, 96);
+            // Needs a signed-in user. For example, "Ann" and "Lee" give "Ann Lee".
+            Username = SettingsService.CurrentUser.FirstName + " " + SettingsService.CurrentUser.LastName;
+            GravatarSource = GravatarService.GetGravatarImageSource(SettingsService.CurrentUser.Email, 96);
 
             // Binding to itself is posted to the main thread, so it takes effect after the
             // constructor returns and after values set in markup; the bindings then read the
@@ -62,7 +60,7 @@ namespace Reporter
 
         public ICommand GoBackCommand => new Command(() =>
         {
-            NavigationService.GoBack(); ;
+            NavigationService.GoBack();
         });
 
 

@@ -16,11 +16,11 @@ namespace Reporter.Pages {
             public string Appversion => "v. " + Xamarin.Essentials.AppInfo.VersionString + " (" + Xamarin.Essentials.AppInfo.BuildString + ")";
 
             /// <summary>
-            /// Demo users always get the shared "demo" image; any other user is cast to
-            /// ReporterUser, and the organisation id is lower-cased to form the file name.
+            /// Demo users always get the shared "demo" image; for any other user the organisation
+            /// id is lower-cased to form the file name.
             /// </summary>
             public string Logo => "https://cloud.example/reporter/logo/" +
-               (_settingsService.CurrentUser.IsDemoUser ? "demo" : ((Engage.Reporter.Core.Authentication.ReporterUser)_settingsService.CurrentUser).Organisation.Id.ToLower()) + ".png";
+               (_settingsService.CurrentUser.IsDemoUser ? "demo" : _settingsService.CurrentUser.Organisation.Id.ToLower()) + ".png";
             
             public List<StartMenuItem> MenuItems { get; }
 

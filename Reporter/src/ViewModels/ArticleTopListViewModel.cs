@@ -155,9 +155,9 @@ namespace Reporter.ViewModels
                 case KpiType.Purchases: return articles.Sum(x => x.Kpis.Purchases);
                 case KpiType.Views: return articles.Sum(x => x.Kpis.Views);
                 case KpiType.UserViews: return articles.Sum(x => x.Kpis.UserViews);
-                // Sums each article's reads/views ratio; cast to float so the division is not
+                // Sums each article's reads/views ratio; Reads is a float, so the division is not
                 // integer.
-                case KpiType.ReadsVsViews: return articles.Sum(x => (float)x.Kpis.Reads / x.Kpis.Views);
+                case KpiType.ReadsVsViews: return articles.Sum(x => x.Kpis.Reads / x.Kpis.Views);
                 case KpiType.Interactions: return articles.Sum(x => x.Kpis.Interactions);
                 case KpiType.TimeSpent: return articles.Sum(x => x.Kpis.TimeSpent);
                 case KpiType.Engagement: return articles.Sum(x => x.Kpis.Engagement.Current);

@@ -110,7 +110,7 @@ namespace Reporter.ViewModels
             var activePeriodList = ActivePeriodTopList(apiResponse);
             // Returns null both when the period list is null and when no article has this id;
             // either case shows the zeroed model.
-            var article = activePeriodList?.Where(a => a.Id.Equals(ArticleId)).Select(a => a).FirstOrDefault();
+            var article = activePeriodList?.Where(a => a.Id.Equals(ArticleId)).FirstOrDefault();
 
             if (article == null)
             {

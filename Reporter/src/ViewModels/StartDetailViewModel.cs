@@ -218,7 +218,7 @@ namespace Reporter.ViewModels
             // Reads divided by views, shown as a one-decimal percentage; for example 150 reads
             // over 600 views gives 25.0 %. Zero views show 0 rather than dividing by zero.
             ReadvsViews = (model.TotalViews != 0 ? model.TotalReads / model.TotalViews : 0).ToString("p1");
-            TotalTimeSpent = Helpers.FormatTimeSpan((double)model.TotalTimeSpent, _.GetString("DayAbbreviation"));
+            TotalTimeSpent = Helpers.FormatTimeSpan(model.TotalTimeSpent, _.GetString("DayAbbreviation"));
             #endregion
 
             PopulateChart();
