@@ -131,7 +131,7 @@ namespace Reporter.ViewModels
                 Purchases = article.Kpis.Purchases,
                 Views = article.Kpis.Views,
                 UserViews = article.Kpis.UserViews,
-                ReadvsViews = (article.Kpis.Reads/article.Kpis.Views).ToString("p1"),
+                ReadsVsViews = (article.Kpis.Reads/article.Kpis.Views).ToString("p1"),
                 AverageTimeSpent = Helpers.FormatTimeSpan(article.Kpis.TimeSpent / article.Kpis.Views, _.GetString("DayAbbreviation")),
                 Interactions = article.Kpis.Interactions
             };
@@ -151,7 +151,7 @@ namespace Reporter.ViewModels
                 Purchases = 0,
                 Views = 0,
                 UserViews = 0,
-                ReadvsViews = 0.ToString("p1"),
+                ReadsVsViews = 0.ToString("p1"),
                 AverageTimeSpent = Helpers.FormatTimeSpan(0, _.GetString("DayAbbreviation")),
                 Interactions = 0,
             };
@@ -253,7 +253,7 @@ namespace Reporter.ViewModels
             public float Purchases { get; set; }
             public float Views { get; set; }
             public float UserViews { get; set; }
-            public string ReadvsViews { get; set; }
+            public string ReadsVsViews { get; set; }
             public string AverageTimeSpent { get; set; }
             public float Interactions { get; set; }
         }

@@ -124,13 +124,13 @@ namespace Reporter.ViewModels
             }
         }
 
-        private string _readVsViews;
-        public string ReadvsViews
+        private string _readsVsViews;
+        public string ReadsVsViews
         {
-            get => _readVsViews;
+            get => _readsVsViews;
             set
             {
-                _readVsViews = value;
+                _readsVsViews = value;
                 RaisePropertyChanged();
             }
         }
@@ -217,7 +217,7 @@ namespace Reporter.ViewModels
 
             // Reads divided by views, shown as a one-decimal percentage; for example 150 reads
             // over 600 views gives 25.0 %. Zero views show 0 rather than dividing by zero.
-            ReadvsViews = (model.TotalViews != 0 ? model.TotalReads / model.TotalViews : 0).ToString("p1");
+            ReadsVsViews = (model.TotalViews != 0 ? model.TotalReads / model.TotalViews : 0).ToString("p1");
             TotalTimeSpent = Helpers.FormatTimeSpan(model.TotalTimeSpent, _.GetString("DayAbbreviation"));
             #endregion
 
@@ -243,7 +243,7 @@ namespace Reporter.ViewModels
             PageViewsLoggedIn = 0;
             Interactions = 0;
 
-            ReadvsViews = 0.ToString("p1");
+            ReadsVsViews = 0.ToString("p1");
             // Zero seconds formats as "00:00:00" here, not through Helpers.FormatTimeSpan as in
             // UpdateModel.
             TotalTimeSpent = $"{TimeSpan.FromSeconds(0)}";

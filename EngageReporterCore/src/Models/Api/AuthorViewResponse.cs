@@ -36,11 +36,8 @@ namespace Engage.Reporter.Core.Models.Api
         [JsonProperty("pageViewsLoggedIn")]
         public float PageViewsLoggedIn { get; set; }
 
-        /// <summary>
-        /// The property name lacks the "s", but the JSON name is what must match the API.
-        /// </summary>
         [JsonProperty("pageViewsAnonymous")]
-        public float PageViewAnonymous { get; set; }
+        public float PageViewsAnonymous { get; set; }
 
         [JsonProperty("readsLoggedIn")]
         public float ReadsLoggedIn { get; set; }

@@ -12,7 +12,7 @@ namespace Reporter.Infrastructure.Models
             Engagement = response.Engagement;
             ViewType = response.Type;
             ViewDate = response.ViewDate.ToShortDateString();
-            TotalViews = response.PageViewsLoggedIn + response.PageViewAnonymous;
+            TotalViews = response.PageViewsLoggedIn + response.PageViewsAnonymous;
             Purchases = response.Purchases;
             TotalReads = response.ReadsLoggedIn + response.ReadsAnonymous;
             ReadsAnonymous = response.ReadsAnonymous;
