@@ -62,10 +62,10 @@ namespace Reporter.ViewModels
 
     private void OrganisationChange(Object sender)
     {
-      Picker selectedValue = (Picker)sender;
-      if(selectedValue.SelectedItem != null)
+      Picker picker = (Picker)sender;
+      if(picker.SelectedItem != null)
       {
-        Organisation = (string)selectedValue.SelectedItem;
+        Organisation = (string)picker.SelectedItem;
       }
     }
 

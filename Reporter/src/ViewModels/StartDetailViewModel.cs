@@ -283,8 +283,7 @@ namespace Reporter.ViewModels
                         {
                             App.Analytics.TrackEvent("PageView.Overview", App.ActivePeriodSelection);
 
-                            var updatedModel = new AuthorViewModel(task.Result);
-                            UpdateModel(updatedModel);
+                            UpdateModel(new AuthorViewModel(task.Result));
 
                             // The banner is hidden after every successful load, whether or not it
                             // was showing.

@@ -46,8 +46,7 @@ namespace Reporter.ViewModels
             return;
           }
 
-          NotifyMeAtViewModel selectedValue = (NotifyMeAtViewModel)picker.SelectedItem;
-          PushSettings.NotifyMeAt = selectedValue;
+          PushSettings.NotifyMeAt = (NotifyMeAtViewModel)picker.SelectedItem;
         });
       }
     }
