@@ -3,10 +3,10 @@ namespace Reporter.Pages {
     using Xamarin.Forms.Xaml;
     
     
-    [Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class ArticleTopList : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ArticleTopList : ContentPage {
         
-        private Reporter.ViewModels.ArticleTopListViewModel Vm => App.Locator.ArticleTopListViewModel;
+        private ViewModels.ArticleTopListViewModel Vm => App.Locator.ArticleTopListViewModel;
         
         public ArticleTopList(KpiType? kpiType) {
             InitializeComponent();
@@ -17,7 +17,7 @@ namespace Reporter.Pages {
         }
         
         private void Article_OnItemTapped(object sender, ItemTappedEventArgs e) {
-            var article = (Reporter.ViewModels.ArticleTopListViewModel.KpiToplist)e.Item;
+            var article = (ViewModels.ArticleTopListViewModel.KpiToplist)e.Item;
             Vm.ArticleClicked(article.Id);
         }
         
@@ -27,7 +27,7 @@ namespace Reporter.Pages {
         
         protected override void OnAppearing() {
             base.OnAppearing();
-            App.ActiveAppPage = Reporter.Infrastructure.Enums.AppPages.ArticleTopList;
+            App.ActiveAppPage = Infrastructure.Enums.AppPages.ArticleTopList;
         }
     }
 }

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Reporter.Pages {
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class StartMaster : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class StartMaster : ContentPage {
         
-        public global::Xamarin.Forms.ListView ListView;
+        public ListView ListView;
         
         private readonly StartMasterViewModel _vm = new StartMasterViewModel();
 
